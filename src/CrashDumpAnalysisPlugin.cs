@@ -398,11 +398,16 @@ namespace Torritix.Jalrifen.Agent.Plugin.CrashDumpAnalysis
         {
             if (_newPluginPolicy != null)
             {
-                ProcessPolicy(_newPluginPolicy);
+                PluginPolicy newPluginPolicy;
+                lock (_syncObject)
+                {
+                    // Taken and cleared under the lock that OnSetPolicies writes it with, so a
+                    // policy set meanwhile waits for the next cycle instead of being lost.
+                    newPluginPolicy = _newPluginPolicy;
+                    _newPluginPolicy = null;
+                }
+                ProcessPolicy(newPluginPolicy);
                 NotifyInventory();
-                // _newPluginPolicy is read and cleared here without the lock that OnSetPolicies
-                // uses when it writes it.
-                _newPluginPolicy = null;
                 return;
             }
             else
