@@ -165,13 +165,13 @@ namespace Torritix.Jalrifen.Agent.Plugin.CrashDumpAnalysis
         }
 
         /// <summary>
-        /// Sends every cached event in one batch and clears the cache only after ProcessData
-        /// returns without throwing, so a failed send keeps the events for a later retry.
+        /// Sends every cached event in one batch and removes the sent ones from the cache only after
+        /// ProcessData returns without throwing, so a failed send keeps the events for a later retry.
         /// </summary>
         public bool UploadData()
         {
             List<CrashDumpWrapper> events = _crashDumpAnalysisDataUtility.ReadPluginData(
-                (CrashDumpAnalysisData cache) => { return cache.EventsToReport; });
+                (CrashDumpAnalysisData cache) => { return new List<CrashDumpWrapper>(cache.EventsToReport); });
 
             // Returning false here also signals there was nothing to send, not only a failure.
             if (events.Count == 0)
@@ -213,9 +213,9 @@ namespace Torritix.Jalrifen.Agent.Plugin.CrashDumpAnalysis
                 {
                     _policy.ProcessData(jsonData, AgentDataType.AGENTCRASHDUMPDATA, Agent, Log);
                 }
-                // Events that Analyze adds between the read and this Clear are dropped as well.
+                // Events that Analyze adds after the read stay for the next upload.
                 _crashDumpAnalysisDataUtility.UpdatePluginData(
-                    (CrashDumpAnalysisData cache) => { cache.EventsToReport.Clear(); });
+                    (CrashDumpAnalysisData cache) => { cache.EventsToReport.RemoveAll(events.Contains); });
                 _crashDumpAnalysisDataUtility.SecureSavePluginCache();
 
                 bRC = true;

@@ -139,7 +139,7 @@ namespace Torritix.Jalrifen.Agent.Plugin.CrashDumpAnalysis
         /// <summary>
         /// Records crash dump analysis results
         /// </summary>
-        private readonly CrashDumpWrapper crashDumpWrapper = new CrashDumpWrapper();
+        private CrashDumpWrapper crashDumpWrapper;
 
         #region Output processing keywords
 
@@ -302,11 +302,14 @@ namespace Torritix.Jalrifen.Agent.Plugin.CrashDumpAnalysis
         /// <returns>crash dump wrapper object</returns>
         public CrashDumpWrapper Analyze(string crashDumpLocation)
         {
-            // Module results from an earlier call are cleared so a second dump cannot inherit the
-            // process or image file of the first.
+            // Results and parser state from an earlier call are cleared so a second dump starts at
+            // the load stage and cannot inherit the fields, process or image file of the first.
             loadedFile = null;
             processFile = null;
             imageFile = null;
+            _stage = AnalysisStages.CrashDumpLoad;
+            collectDumpType = collectBugCheckDetailed = collectStackText = false;
+            crashDumpWrapper = new CrashDumpWrapper();
 
             // Validation runs before the debugger check, so a null or empty path throws even on
             // machines without the debugger.
@@ -385,8 +388,7 @@ namespace Torritix.Jalrifen.Agent.Plugin.CrashDumpAnalysis
                 crashDumpWrapper.Data.ImageFileDescription = imageFile.FileDescription;
             }
 
-            // The same wrapper instance is returned on every call, so the parser state and earlier
-            // values carry over unless the debugger overwrites them.
+            // Each call fills and returns a wrapper of its own.
             return crashDumpWrapper;
         }
 
@@ -431,9 +433,8 @@ namespace Torritix.Jalrifen.Agent.Plugin.CrashDumpAnalysis
                         // slice; a single-digit day is padded with an extra space. For example
                         // "Mon Jan  5 10:20:30.123 2015" is 28 characters.
                         string str = outLine.Substring(OutputDebugSessionTime.Length + 1, format[0].Length).Trim();
-                        // The day and month names are parsed with the current culture, so a
-                        // non-English culture can make this throw.
-                        crashDumpWrapper.Data.DebugSessionTime = DateTime.ParseExact(str, format, DateTimeFormatInfo.CurrentInfo, DateTimeStyles.AssumeLocal);
+                        // The debugger prints English day and month names whatever the culture.
+                        crashDumpWrapper.Data.DebugSessionTime = DateTime.ParseExact(str, format, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.AssumeLocal);
 
                         // The bias is the local UTC offset in minutes at that time, negated. For
                         // example UTC+2 gives 120, stored as -120.

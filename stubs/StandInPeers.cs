@@ -15,12 +15,14 @@ using Torritix.Jalrifen.Agent.Plugin.Common.Interfaces;
 namespace Stubs
 {
     /// <summary>
-    /// Records what a stand-in is handed and lets a caller wait, bounded, until the record holds
-    /// what it waits for.
+    /// Records what a stand-in is handed, after running WhileRecording on it when one is set, and
+    /// lets a caller wait, bounded, until the record holds what it waits for.
     /// </summary>
     public abstract class Recorder<T>
     {
         private readonly List<T> _items = new List<T>();
+
+        public Action<T> WhileRecording { get; set; }
 
         public IReadOnlyList<T> Items
         {
@@ -52,6 +54,7 @@ namespace Stubs
 
         protected void Record(T item)
         {
+            WhileRecording?.Invoke(item);
             lock (_items)
             {
                 _items.Add(item);

@@ -65,9 +65,10 @@ namespace CrashDumpAnalysis.Tests
             Assert.Single(host.NextUpload(0));
             host.DataHandler.Fail = false;
 
+            // A dump analysed while the upload is being handed on waits for the next upload.
+            host.DataHandler.WhileRecording = _ => { host.DataHandler.WhileRecording = null; host.Plugin.Analyze(Host.SystemDump); };
             host.Plugin.Analyze(Host.SystemDump);
             var both = host.NextUpload(1);
-            host.Plugin.Analyze(Host.SystemDump);
             var last = host.NextUpload(2);
 
             Assert.Equal(new[] { "Application", "System" }, both.Select(result => (string)result["CrashDumpAnalysis"]["CrashType"]));

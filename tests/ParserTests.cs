@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Torritix.Jalrifen.Agent.Plugin.CrashDumpAnalysis;
 using Xunit;
 
@@ -26,21 +27,26 @@ namespace CrashDumpAnalysis.Tests
         }
 
         [Fact]
-        public void SystemCrash_BugCheckAndItsDetailedParagraph()
+        public void SystemCrash_BugCheckAndItsDetailedParagraph_AfterAnApplicationCrashOnTheSameAnalyzer()
         {
-            var data = new CrashDumpAnalyzer().Analyze(Host.SystemDump).Data;
+            var analyzer = new CrashDumpAnalyzer();
+            var application = analyzer.Analyze(Host.ApplicationDump).Data;
+            var data = analyzer.Analyze(Host.SystemDump).Data;
 
             Assert.Equal(("System", "BugCheck A, {0, 2, 0, fffff80312345678}", "mydriver.sys ( mydriver+1234 )"), (data.CrashType, data.BugCheckSummary, data.ProbablyCausedBy));
             Assert.Equal("IRQL_NOT_LESS_OR_EQUAL (a)\r\nAn attempt was made to access a pageable (or completely invalid) address at an\r\n"
                 + "interrupt request level (IRQL) that is too high.\r\nArguments:\r\nArg1: 0000000000000000, memory referenced", data.BugCheckDetailed);
             Assert.Equal(("AV", "csrss.exe", "2.1.0.7"), (data.BugcheckStr, data.CriticalProcess, data.ImageFileVersion));
+            Assert.Null(data.ProcessFileName);
+            Assert.Equal("Application", application.CrashType);
         }
 
         [Fact]
-        public void DebugSessionTime_IsLocalTimeWithTheNegatedUtcOffsetAsBias()
+        public void DebugSessionTime_IsLocalTimeWithTheNegatedUtcOffsetAsBias_InAnyCulture()
         {
             Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
             TimeZoneInfo.ClearCachedData();
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 
             var data = new CrashDumpAnalyzer().Analyze(Host.ApplicationDump).Data;
 

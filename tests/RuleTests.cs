@@ -33,8 +33,10 @@ namespace CrashDumpAnalysis.Tests
 
             host.SetPolicy(Host.Policy(2));
             host.SetPolicy(Host.Policy(1));
+            // A policy handed on while the one before is being applied is applied next.
+            host.Inventory.WhileRecording = _ => { host.Inventory.WhileRecording = null; host.Plugin.OnSetPolicies(Host.Policy(3), false); };
             host.SetPolicy(Host.Policy(1), forceApply: true);
-            host.SetPolicy(Host.Policy(3));
+            host.Inventory.WaitFor(n => n.Count(x => x.type == InventoryNotificationType.POLICY) == 3, Host.Timeout);
 
             var applied = host.Inventory.Items.Where(n => n.type == InventoryNotificationType.POLICY);
             Assert.Equal(new long[] { 2, 1, 3 }, applied.Select(n => ((PluginPolicy)n.NotificationPayload).PolicyIteration));
