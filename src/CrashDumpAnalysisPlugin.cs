@@ -62,8 +62,6 @@ namespace Torritix.Jalrifen.Agent.Plugin.CrashDumpAnalysis
         public CrashDumpAnalysisPlugin(IAgent agent) : base(agent, "CRASHDMP")
         {
 
-            _schemaValidator = new SchemaValidator();                      
-
             _schemaValidator = new SchemaValidator();
 
             try
