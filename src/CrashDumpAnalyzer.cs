@@ -316,7 +316,7 @@ namespace Torritix.Jalrifen.Agent.Plugin.CrashDumpAnalysis
             ValidationUtils.ThrowIfNullOrEmptyString(crashDumpLocation, nameof(crashDumpLocation), "Missing crash dump location");
             // Called for its side effect of filling the cached flag read under the lock just
             // below.
-            bool debugToolsFound = DebuggingToolsInstalled();
+            DebuggingToolsInstalled();
 
             lock (SyncObject)
             {
