@@ -444,7 +444,7 @@ namespace Torritix.Jalrifen.Agent.Plugin.CrashDumpAnalysis
             {
                 _crashDumpAnalysisDataUtility = new CrashDumpAnalysisDataUtility(Agent, Log);
 
-                _notifier = new InventoryNotifier(Agent, GetAgentPluginInfo(), "{5BAA2148-66DD-4460-BFA3-E6EA38BED598}", () => { return Log; });
+                _notifier = new InventoryNotifier(Agent, GetAgentPluginInfo(), PluginLookup.CrashDumpAnalysis.Guid, () => { return Log; });
 
                 // verify we have an Agent Data Handler
                 if (!Agent.FindPluginsByType(typeof(IAgentDataHandler)).Any())
