@@ -10,9 +10,9 @@ using Xunit;
 namespace CrashDumpAnalysis.Tests
 {
     /// <summary>
-    /// One test a job of the plugin, driven as the example drives it.
+    /// One test for each thing the plugin does, driven as the example drives it.
     /// </summary>
-    public class JobTests
+    public class PluginTests
     {
         private const string PowerEvent = "{0C8444C4-22DF-4C24-86DE-0198B828DEEF}";
 
