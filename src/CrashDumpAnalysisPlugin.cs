@@ -54,7 +54,7 @@ namespace Torritix.Jalrifen.Agent.Plugin.CrashDumpAnalysis
         private int secondsBetweenDepChecks = 86400;
         private readonly CrashDumpAnalysisDependencies dmpAnalysisDeps = new CrashDumpAnalysisDependencies();
         private InventoryNotifier _notifier;
-        private CrashDumpAnalysisPlugin.ManagerState _managerState = CrashDumpAnalysisPlugin.ManagerState.Stopped;
+        private ManagerState _managerState = ManagerState.Stopped;
         private PluginPolicy _newPluginPolicy = null;
         private bool _forceApplyPolicies = false;
         private CrashDumpAnalysisPolicy_V1 _policy = null;
@@ -543,7 +543,7 @@ namespace Torritix.Jalrifen.Agent.Plugin.CrashDumpAnalysis
         /// Set the Crash Dump Analysis Manager State and notify the Agent
         /// </summary>
         /// <param name="state"></param>
-        private void SetManagerState(CrashDumpAnalysisPlugin.ManagerState state)
+        private void SetManagerState(ManagerState state)
         {
             // Agent.NotifyPluginStateChanged runs only when the state actually changes, so setting
             // the same state again does nothing.
